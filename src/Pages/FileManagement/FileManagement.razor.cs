@@ -1,0 +1,1420 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Options;
+using Microsoft.JSInterop;
+using MudBlazor;
+using Ixtetor.FileManagement.Blazor.MudBlazor.Pages.FileManagement.Components;
+using Ixtetor.FileManagement.Directories;
+using Ixtetor.FileManagement.Files;
+using Ixtetor.Vcp.AspNetCore.Components.Web;
+using Ixtetor.Vcp.AspNetCore.Components.Web.Theming.MudBlazor.Layout;
+using Ixtetor.Vcp.Application.Dtos;
+
+namespace Ixtetor.FileManagement.Blazor.MudBlazor.Pages.FileManagement;
+
+/// <summary>
+/// Opening the page needs the directory descriptor policy. Each individual action is then checked
+/// against its own permission.
+/// </summary>
+[Authorize("FileManagement.DirectoryDescriptor")]
+[Route("/file-management")]
+[Route("/{culture}/file-management")]
+public class FileManagement : FileManagementMudBlazorComponentBase
+{
+    /// <summary>
+    /// This path is appended to the server base URL, so the base URL is expected to end with a
+    /// slash.
+    /// </summary>
+    protected const string DownloadEndpoint = "api/file-management/file-descriptor/download";
+    [Parameter]
+    public string Culture { get; set; } = null!;
+
+    [Inject]
+    protected IDirectoryDescriptorAppService DirectoryDescriptorAppService { get; set; } = null!;
+
+    [Inject]
+    protected IFileDescriptorAppService FileDescriptorAppService { get; set; } = null!;
+
+    [Inject]
+    protected IServerUrlProvider ServerUrlProvider { get; set; } = null!;
+
+    [Inject]
+    private IJSRuntime JSRuntime { get; set; } = null!;
+
+    [Inject]
+    private IOptions<FileManagementBlazorMudBlazorOptions> FileManagementBlazorOptions { get; set; } = null!;
+
+
+    [Inject]
+    protected IDialogService DialogService { get; set; } = null!;
+
+    [Inject]
+    private NavigationManager NavigationManager { get; set; } = null!;
+
+    /// <summary>
+    /// Builds the actions cell for each grid row. The permission flags are fields read when the
+    /// cell renders, so they take effect only after OnInitializedAsync has set them.
+    /// </summary>
+    protected RenderFragment<CellContext<DirectoryContentDto>> ActionsColumnTemplate => ctx =>
+        builder =>
+        {
+            // Sequence numbers must be constant and unique within this builder, so Blazor can diff
+            // the cells between renders.
+            builder.OpenComponent<ActionsCellContent>(0);
+            builder.AddComponentParameter(1, nameof(ActionsCellContent.Item), ctx.Item);
+            builder.AddComponentParameter(2, nameof(ActionsCellContent.CanPreview), CanPreview(ctx.Item));
+            builder.AddComponentParameter(3, nameof(ActionsCellContent.HasFileSharePermission), HasFileSharePermission);
+            builder.AddComponentParameter(4, nameof(ActionsCellContent.HasDirectoryUpdatePermission), HasDirectoryUpdatePermission);
+            builder.AddComponentParameter(5, nameof(ActionsCellContent.HasFileUpdatePermission), HasFileUpdatePermission);
+            builder.AddComponentParameter(6, nameof(ActionsCellContent.HasDirectoryDeletePermission), HasDirectoryDeletePermission);
+            builder.AddComponentParameter(7, nameof(ActionsCellContent.HasFileDeletePermission), HasFileDeletePermission);
+            builder.AddComponentParameter(8, nameof(ActionsCellContent.OnOpen), EventCallback.Factory.Create<DirectoryContentDto>(this, OpenFolderAsync));
+            builder.AddComponentParameter(9, nameof(ActionsCellContent.OnPreview), EventCallback.Factory.Create<DirectoryContentDto>(this, PreviewFileAsync));
+            builder.AddComponentParameter(10, nameof(ActionsCellContent.OnDownload), EventCallback.Factory.Create<DirectoryContentDto>(this, DownloadFile));
+            builder.AddComponentParameter(11, nameof(ActionsCellContent.OnShare), EventCallback.Factory.Create<DirectoryContentDto>(this, OpenShareDialogAsync));
+            builder.AddComponentParameter(12, nameof(ActionsCellContent.OnRename), EventCallback.Factory.Create<DirectoryContentDto>(this, OpenRenameDialogAsync));
+            // The move callback unpacks the row into an id, a concurrency stamp and a folder flag.
+            // Grid rows never rebuild the route afterwards.
+            builder.AddComponentParameter(13, nameof(ActionsCellContent.OnMove), EventCallback.Factory.Create<DirectoryContentDto>(this, item => OpenMoveContentDialogAsync(item.Id, item.ConcurrencyStamp, item.IsDirectory)));
+            builder.AddComponentParameter(14, nameof(ActionsCellContent.OnDelete), EventCallback.Factory.Create<DirectoryContentDto>(this, DeleteEntityAsync));
+            builder.CloseComponent();
+        };
+
+    protected RenderFragment<CellContext<DirectoryContentDto>> NameColumnTemplate => ctx =>
+        builder =>
+        {
+            builder.OpenComponent<NameCellContent>(0);
+            builder.AddComponentParameter(1, nameof(NameCellContent.Item), ctx.Item);
+            builder.AddComponentParameter(2, nameof(NameCellContent.FileIcon), GetFileIcon(ctx.Item));
+            builder.AddComponentParameter(3, nameof(NameCellContent.HasFileSharePermission), HasFileSharePermission);
+            builder.AddComponentParameter(4, nameof(NameCellContent.OnOpenFolder), EventCallback.Factory.Create<DirectoryContentDto>(this, OpenFolderAsync));
+            builder.AddComponentParameter(5, nameof(NameCellContent.OnDownload), EventCallback.Factory.Create<DirectoryContentDto>(this, DownloadFile));
+            builder.CloseComponent();
+        };
+
+    protected RenderFragment<CellContext<DirectoryContentDto>> SizeColumnTemplate => ctx =>
+        builder =>
+        {
+            // Folders show an empty size cell. Only files are formatted.
+            if (!ctx.Item.IsDirectory)
+            {
+                builder.AddContent(0, FormatBytes(ctx.Item.Size));
+            }
+        };
+
+    protected RenderFragment<CellContext<DirectoryContentDto>> SharedLinkColumnTemplate => ctx =>
+        builder =>
+        {
+            // Folders, and files that are not shared, get a faded icon with no action. Only shared
+            // files get a button that copies the link.
+            if (ctx.Item.IsDirectory || !ctx.Item.Shared)
+            {
+                builder.OpenComponent<MudIcon>(0);
+                builder.AddComponentParameter(1, nameof(MudIcon.Icon), "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 7h-4v1.9h4c1.71 0 3.1 1.39 3.1 3.1 0 1.43-.98 2.63-2.31 2.98l1.46 1.46C20.88 15.61 22 13.95 22 12c0-2.76-2.24-5-5-5zm-1 4h-2.19l2 2H16zM2 4.27l3.11 3.11C3.29 8.12 2 9.91 2 12c0 2.76 2.24 5 5 5h4v-1.9H7c-1.71 0-3.1-1.39-3.1-3.1 0-1.59 1.21-2.9 2.76-3.07L8.73 11H8v2h2.73L13 15.27V17h1.73l4.01 4L20 19.74 3.27 3 2 4.27z\"/><path d=\"M0 24V0\" fill=\"none\"/>");
+                builder.AddComponentParameter(2, nameof(MudIcon.Size), Size.Small);
+                builder.AddComponentParameter(3, "Style", "opacity:0.2;");
+                builder.CloseComponent();
+            }
+            else
+            {
+                builder.OpenComponent<MudIconButton>(0);
+                builder.AddComponentParameter(1, nameof(MudIconButton.Icon), "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3.9 12c0-1.71 1.39-3.1 3.1-3.1h4V7H7c-2.76 0-5 2.24-5 5s2.24 5 5 5h4v-1.9H7c-1.71 0-3.1-1.39-3.1-3.1zM8 13h8v-2H8v2zm9-6h-4v1.9h4c1.71 0 3.1 1.39 3.1 3.1s-1.39 3.1-3.1 3.1h-4V17h4c2.76 0 5-2.24 5-5s-2.24-5-5-5z\"/>");
+                builder.AddComponentParameter(2, nameof(MudIconButton.Size), Size.Small);
+                // The share token is captured from this row, so each button copies its own link.
+                builder.AddComponentParameter(3, nameof(MudIconButton.OnClick), EventCallback.Factory.Create<MouseEventArgs>(this, _ => CopyShareFileLinkAsync(ctx.Item.ShareToken)));
+                builder.CloseComponent();
+            }
+        };
+
+    /// <summary>
+    /// The tree item itself is ignored. The body is built from the captured node so that callbacks
+    /// act on that node.
+    /// </summary>
+    protected RenderFragment<MudTreeViewItem<DirectoryDescriptorTreeModel>> GetTreeNodeBodyContent(DirectoryDescriptorTreeModel node)
+    {
+        return _ =>
+        {
+            return builder =>
+            {
+                builder.OpenComponent<DirectoryTreeNodeBody>(0);
+                builder.AddComponentParameter(1, nameof(DirectoryTreeNodeBody.Node), node);
+                builder.AddComponentParameter(2, nameof(DirectoryTreeNodeBody.HasDirectoryCreatePermission), HasDirectoryCreatePermission);
+                builder.AddComponentParameter(3, nameof(DirectoryTreeNodeBody.HasDirectoryUpdatePermission), HasDirectoryUpdatePermission);
+                builder.AddComponentParameter(4, nameof(DirectoryTreeNodeBody.HasDirectoryDeletePermission), HasDirectoryDeletePermission);
+                builder.AddComponentParameter(5, nameof(DirectoryTreeNodeBody.OnNodeSelected), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, OnSelectedDirectoryNodeChangedAsync));
+                // Id.Value throws for a node without an Id. Only nodes with an Id are rendered
+                // with this body, as RenderTreeNodes shows.
+                builder.AddComponentParameter(6, nameof(DirectoryTreeNodeBody.OnCreateFolder), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, (x) => OpenCreateDirectoryDialogAsync(x.Id.Value)));
+                builder.AddComponentParameter(7, nameof(DirectoryTreeNodeBody.OnRename), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, by => OpenRenameDirectoryDialogAsync(by.Id.Value, by.Name, by.ConcurrencyStamp)));
+                // Moving from the tree sets reBuildRoute, so the current folder is reselected at
+                // its new place after the move.
+                builder.AddComponentParameter(8, nameof(DirectoryTreeNodeBody.OnMove), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, @do => OpenMoveContentDialogAsync(@do.Id.Value, @do.ConcurrencyStamp, isDirectory: true, reBuildRoute: true)));
+                builder.AddComponentParameter(9, nameof(DirectoryTreeNodeBody.OnDelete), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, id => DeleteDirectoryAsync(id.Id.Value, confirm: true)));
+                builder.CloseComponent();
+            };
+        };
+    }
+
+    /// <summary>
+    /// The default page size is LimitedResultRequestDto.DefaultMaxResultCount, and overrides can
+    /// change it.
+    /// </summary>
+    protected virtual int PageSize { get; } = LimitedResultRequestDto.DefaultMaxResultCount;
+
+    protected MudDataGrid<DirectoryContentDto> _dataGrid = null!;
+
+    protected List<BreadcrumbItem> BreadcrumbItems = [];
+
+    protected List<BreadcrumbItem> DirectoryBreadcrumbs = [];
+
+    protected bool HasFileCreatePermission;
+    protected bool HasFileUpdatePermission;
+    protected bool HasFileDeletePermission;
+    protected bool HasFileSharePermission;
+    protected bool HasDirectoryCreatePermission;
+    protected bool HasDirectoryUpdatePermission;
+    protected bool HasDirectoryDeletePermission;
+    /// <summary>
+    /// Set on the first grid load. It stays null until the grid requests data.
+    /// </summary>
+    protected PagedResultDto<DirectoryContentDto> DirectoryContents = null!;
+    protected List<DirectoryDescriptorTreeModel> DirectoryDescriptorTree = null!;
+    protected DirectoryDescriptorTreeModel? _selectedTreeValue;
+    /// <summary>
+    /// One request object is shared by the grid loads, the filter box and folder navigation. Its
+    /// Id, Filter and Sorting persist between loads.
+    /// </summary>
+    protected DirectoryContentRequestInput DirectoryContentRequestInput = new();
+    /// <summary>
+    /// DirectoryRoutes is the path from the root to the current folder, ordered root first. Index 0
+    /// is a top-level folder, never "all files".
+    /// </summary>
+    protected List<DirectoryContentDto> DirectoryRoutes = [];
+
+    protected StorageSizeInfoDto StorageSizeInfo = default!;
+
+    /// <summary>
+    /// Permissions are read once when the page initializes. A grant that changes later shows up
+    /// only after a reload, though each action checks its policy again before calling the server.
+    /// </summary>
+    protected override async Task OnInitializedAsync()
+    {
+        HasFileCreatePermission = await AuthorizationService.IsGrantedAsync("FileManagement.FileDescriptor.Create").ConfigureAwait(false);
+        HasFileUpdatePermission = await AuthorizationService.IsGrantedAsync("FileManagement.FileDescriptor.Update").ConfigureAwait(false);
+        HasFileDeletePermission = await AuthorizationService.IsGrantedAsync("FileManagement.FileDescriptor.Delete").ConfigureAwait(false);
+        HasFileSharePermission = await AuthorizationService.IsGrantedAsync("FileManagement.FileDescriptor.Share").ConfigureAwait(false);
+        HasDirectoryCreatePermission = await AuthorizationService.IsGrantedAsync("FileManagement.DirectoryDescriptor.Create").ConfigureAwait(false);
+        HasDirectoryUpdatePermission = await AuthorizationService.IsGrantedAsync("FileManagement.DirectoryDescriptor.Update").ConfigureAwait(false);
+        HasDirectoryDeletePermission = await AuthorizationService.IsGrantedAsync("FileManagement.DirectoryDescriptor.Delete").ConfigureAwait(false);
+
+        // The page header breadcrumb is separate from DirectoryBreadcrumbs, which tracks folder
+        // navigation.
+        BreadcrumbItems.Add(new BreadcrumbItem(L["Menu:FileManagement"], null, false));
+
+        // The tree must be built before UpdateBreadcrumbs and before any ExpandToNode lookup,
+        // because both read the flat list on the root node.
+        await InitDirectoryDescriptorTreeAsync().ConfigureAwait(false);
+        await LoadStorageSizeInfoAsync().ConfigureAwait(false);
+
+        UpdateBreadcrumbs();
+    }
+
+    /// <summary>
+    /// Called by MudDataGrid for every page, sort or reload. It changes the shared request object
+    /// and then fetches from the server.
+    /// </summary>
+    protected virtual async Task<GridData<DirectoryContentDto>> LoadServerDataAsync(GridState<DirectoryContentDto> state, CancellationToken cancellationToken = default)
+    {
+        // The page index is zero-based. For example, page 2 with page size 10 skips 20 rows.
+        DirectoryContentRequestInput.SkipCount = state.Page * state.PageSize;
+        DirectoryContentRequestInput.MaxResultCount = state.PageSize;
+
+        // Only the first sort definition is sent. With no sort, the previous Sorting value stays
+        // on the shared input.
+        if (state.SortDefinitions.Any())
+        {
+            var sortDefinition = state.SortDefinitions.First();
+            // Produces "Name" or "Name DESC" from the column's SortBy name.
+            DirectoryContentRequestInput.Sorting = $"{sortDefinition.SortBy}{(sortDefinition.Descending ? " DESC" : "")}";
+        }
+
+        DirectoryContents = await DirectoryDescriptorAppService.GetContentAsync(DirectoryContentRequestInput).ConfigureAwait(false);
+
+        // TotalCount is a long and is narrowed to int for the grid.
+        var gridData = new GridData<DirectoryContentDto>()
+        {
+            Items = DirectoryContents.Items,
+            TotalItems = (int)DirectoryContents.TotalCount
+        };
+
+        return gridData;
+    }
+
+    /// <summary>
+    /// Walks the server's folder list depth first and calls GetListAsync once for every folder that
+    /// has children. Every node is also added to the flat DirectoryDescriptorInfos list on the
+    /// root, which the rest of the page uses to look up nodes by id.
+    /// </summary>
+    protected virtual async Task GetDirectoryDescriptorTreeAsync(IEnumerable<DirectoryDescriptorInfoDto> descriptorInfos, List<DirectoryDescriptorTreeModel> treeModels)
+    {
+        // Populate the tree structure
+        foreach (var descriptorInfo in descriptorInfos)
+        {
+            var treeModel = new DirectoryDescriptorTreeModel(descriptorInfo.Id, descriptorInfo.Name, descriptorInfo.ParentId);
+
+            if (descriptorInfo.HasChildren)
+            {
+                var descriptorInfosBySelectedParent = await DirectoryDescriptorAppService.GetListAsync(descriptorInfo.Id).ConfigureAwait(false);
+
+                await GetDirectoryDescriptorTreeAsync(descriptorInfosBySelectedParent.Items, treeModel.Children).ConfigureAwait(false);
+            }
+
+            // A node is added to its parent only after its own subtree is built, so siblings keep
+            // server order.
+            treeModels.Add(treeModel);
+
+            // Add all directory descriptors to the all files node
+            DirectoryDescriptorTree.First().DirectoryDescriptorInfos.Add(treeModel);
+        }
+    }
+
+    /// <summary>
+    /// Rebuilds the whole tree from the server and replaces every node object. Any expansion state
+    /// or selection held on old nodes is lost, except the path to the current folder, which is
+    /// expanded again below.
+    /// </summary>
+    protected virtual async Task InitDirectoryDescriptorTreeAsync()
+    {
+        // The root "all files" node has a null Id. Its DirectoryDescriptorInfos holds every folder
+        // at every depth, used as an id index.
+        DirectoryDescriptorTree = [
+            new DirectoryDescriptorTreeModel(null, L["AllFiles"].Value, null, true) {
+            DirectoryDescriptorInfos = []
+        }];
+
+        // A null parent id requests the top-level folders.
+        var descriptorInfoDtos = (await DirectoryDescriptorAppService.GetListAsync(null).ConfigureAwait(false)).Items;
+
+        // Populate the tree structure
+        await GetDirectoryDescriptorTreeAsync(
+            descriptorInfoDtos,
+            DirectoryDescriptorTree.First().Children
+        ).ConfigureAwait(false);
+
+        // Re-expands the path to the folder being viewed, since the rebuilt tree starts collapsed.
+        if (DirectoryContentRequestInput.Id != null && DirectoryDescriptorTree.First().HasChildren)
+        {
+            ExpandToNode(DirectoryContentRequestInput.Id);
+        }
+    }
+
+    /// <summary>
+    /// MudTreeView can report a null selection, for example on deselect. It is ignored so the
+    /// current folder stays.
+    /// </summary>
+    protected virtual async Task OnTreeNodeSelectedAsync(DirectoryDescriptorTreeModel node)
+    {
+        if (node == null)
+        {
+            return;
+        }
+
+        await OnSelectedDirectoryNodeChangedAsync(node).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Moves the view to the chosen tree node. The routes are rebuilt from scratch from the node's
+    /// ancestors, then the breadcrumbs, then the grid.
+    /// </summary>
+    protected virtual async Task OnSelectedDirectoryNodeChangedAsync(DirectoryDescriptorTreeModel directoryNode)
+    {
+        DirectoryRoutes.Clear();
+
+        DirectoryContentRequestInput.Id = directoryNode.Id;
+
+        BuildDirectoryRoutesBySelectedDirectoryNode(directoryNode);
+
+        UpdateBreadcrumbs();
+
+        await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Appends the node's ancestors first, so DirectoryRoutes ends up ordered from the root down to
+    /// this node. The root node, which has no Id, adds nothing.
+    /// </summary>
+    protected virtual void BuildDirectoryRoutesBySelectedDirectoryNode(DirectoryDescriptorTreeModel directoryNode)
+    {
+        if (!directoryNode.Id.HasValue)
+        {
+            return;
+        }
+
+        // If the node has a parent, recursively build the path of the parent nodes
+        if (directoryNode.ParentId != null)
+        {
+            // First throws if the parent is missing from the flat list. The parent is expected to
+            // be there because the whole tree is loaded at once.
+            BuildDirectoryRoutesBySelectedDirectoryNode(DirectoryDescriptorTree.First()
+                .DirectoryDescriptorInfos.First(x => x.Id == directoryNode.ParentId));
+        }
+
+        DirectoryRoutes.Add(new DirectoryContentDto
+        {
+            Id = directoryNode.Id.Value,
+            Name = directoryNode.Name,
+            IsDirectory = true
+        });
+    }
+
+    /// <summary>
+    /// The first breadcrumb is always "all files". Breadcrumb i (for i ≥ 1) matches
+    /// DirectoryRoutes[i - 1].
+    /// </summary>
+    protected virtual void UpdateBreadcrumbs()
+    {
+        // Reset breadcrumbs to start from the base path
+        DirectoryBreadcrumbs = [
+            new BreadcrumbItem(L["AllFiles"], null, false, icon: "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 20v-6h4v6h5v-8h3L12 3 2 12h3v8z\"/>")
+    ];
+
+
+        foreach (var route in DirectoryRoutes)
+        {
+            DirectoryBreadcrumbs.Add(new BreadcrumbItem(route.Name, null, false));
+        }
+    }
+
+    /// <summary>
+    /// Looks up the clicked item by reference in the current breadcrumbs. An item from an older
+    /// breadcrumb list gives -1 and is ignored.
+    /// </summary>
+    protected virtual async Task OnBreadcrumbClickedAsync(BreadcrumbItem item)
+    {
+        var index = DirectoryBreadcrumbs.IndexOf(item);
+
+        if (index == 0)
+        {
+            await OnDirectoryRoutingAsync(null).ConfigureAwait(false);
+        }
+        else if (index > 0 && index <= DirectoryRoutes.Count)
+        {
+            await OnDirectoryRoutingAsync(DirectoryRoutes[index - 1]).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// The filter text is already on the shared request input through ValueChanged. This only
+    /// triggers a reload.
+    /// </summary>
+    protected virtual async Task OnSearchDirectoryContentAsync()
+    {
+        await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Navigates to a folder already on the current route, or to the root when content is null, and
+    /// cuts the route after it.
+    /// </summary>
+    protected virtual async Task OnDirectoryRoutingAsync(DirectoryContentDto? content)
+    {
+        DirectoryContentRequestInput.Id = content?.Id;
+
+        if (content != null)
+        {
+            // For example, with routes [A, B, C] and B clicked, routeIndex is 2, so only C is
+            // removed. The content comes from DirectoryRoutes, so the reference lookup finds it.
+            var routeIndex = DirectoryRoutes.IndexOf(content) + 1;
+            // Collapsing first and then expanding the path leaves the target open but its deeper
+            // subtrees closed.
+            CollapseNode(content.Id);
+            ExpandToNode(content.Id);
+            DirectoryRoutes.RemoveRange(routeIndex, DirectoryRoutes.Count - routeIndex);
+            _selectedTreeValue = DirectoryDescriptorTree?.First().DirectoryDescriptorInfos.FirstOrDefault(x => x.Id == content.Id);
+        }
+        else
+        {
+            CollapseAllNodes();
+            DirectoryRoutes.Clear();
+            _selectedTreeValue = DirectoryDescriptorTree?.First();
+        }
+
+        UpdateBreadcrumbs();
+
+        // A render happens before the reload so the tree selection and breadcrumbs update even
+        // while data is loading.
+        await InvokeAsync(StateHasChanged).ConfigureAwait(false);
+        await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Grid rows carry a folder flag that decides which service deletes them.
+    /// </summary>
+    protected virtual async Task DeleteEntityAsync(DirectoryContentDto content)
+    {
+        if (content.IsDirectory)
+        {
+            await DeleteDirectoryAsync(content.Id, confirm: false).ConfigureAwait(false);
+        }
+        else
+        {
+            await DeleteFileAsync(content.Id).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// Confirms with the user, checks the delete policy, deletes the folder, then trims the route
+    /// if the deleted folder was on it.
+    /// </summary>
+    protected virtual async Task DeleteDirectoryAsync(Guid directoryId, bool confirm = false)
+    {
+        try
+        {
+            if (confirm || !confirm)
+            {
+                var result = await DialogService.ShowMessageBoxAsync(L["AreYouSure"], L["DirectoryDeleteConfirmationMessage"], L["Yes"], cancelText: L["Cancel"]).ConfigureAwait(false);
+                if (result != true)
+                {
+                    return;
+                }
+            }
+
+            // The policy is checked again right before the call, so a permission revoked after the
+            // page loaded still blocks the delete.
+            await CheckPolicyAsync("FileManagement.DirectoryDescriptor.Delete").ConfigureAwait(false);
+
+            await DirectoryDescriptorAppService.DeleteAsync(directoryId).ConfigureAwait(false);
+
+            // If the deleted folder is on the current route, it and every folder below it are
+            // removed. For example, with [A, B, C] and B deleted, the route becomes [A].
+            var index = DirectoryRoutes.FindIndex(x => x.Id == directoryId);
+            if (index >= 0)
+            {
+                DirectoryRoutes.RemoveRange(index, DirectoryRoutes.Count - index);
+            }
+
+            // The view falls back to the deepest remaining folder, or to the root when the route
+            // is empty.
+            DirectoryContentRequestInput.Id = DirectoryRoutes.LastOrDefault()?.Id;
+
+            await InitDirectoryDescriptorTreeAsync().ConfigureAwait(false);
+
+            UpdateBreadcrumbs();
+
+            await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+
+            // Storage usage is reloaded because deleting content frees space.
+            await LoadStorageSizeInfoAsync().ConfigureAwait(false);
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// Nothing is deleted unless the dialog returns exactly true. Closing or cancelling it returns
+    /// without changes.
+    /// </summary>
+    protected virtual async Task DeleteFileAsync(Guid fileId)
+    {
+        try
+        {
+            var result = await DialogService.ShowMessageBoxAsync(L["AreYouSure"], L["FileDeleteConfirmationMessage"], L["Yes"], cancelText: L["Cancel"]).ConfigureAwait(false);
+            if (result != true)
+            {
+                return;
+            }
+
+            await CheckPolicyAsync("FileManagement.FileDescriptor.Delete").ConfigureAwait(false);
+
+            await FileDescriptorAppService.DeleteAsync(fileId).ConfigureAwait(false);
+
+            await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+            await LoadStorageSizeInfoAsync().ConfigureAwait(false);
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// A null parentFolderId creates the folder inside the current folder, or at the root when
+    /// there is no route.
+    /// </summary>
+    protected virtual async Task OpenCreateDirectoryDialogAsync(Guid? parentFolderId = default)
+    {
+        var parameters = new DialogParameters<CreateDirectoryDialog>
+        {
+            { x => x.ParentId, parentFolderId ?? DirectoryRoutes.LastOrDefault()?.Id  }
+        };
+
+        var result = await (await DialogService.ShowAsync<CreateDirectoryDialog>(L["CreateFolder"], parameters, new DialogOptions
+        {
+            BackdropClick = false,
+            MaxWidth = MaxWidth.Small,
+            FullWidth = true,
+        }).ConfigureAwait(false)).Result.ConfigureAwait(false);
+
+        if (!result.Canceled)
+        {
+            try
+            {
+                // The dialog is expected to return a CreateDirectoryInput. A different payload
+                // throws here and is reported by HandleErrorAsync.
+                var input = (CreateDirectoryInput)result.Data;
+
+                await CheckPolicyAsync("FileManagement.DirectoryDescriptor.Create").ConfigureAwait(false);
+
+                await DirectoryDescriptorAppService.CreateAsync(input).ConfigureAwait(false);
+
+                await InitDirectoryDescriptorTreeAsync().ConfigureAwait(false);
+
+                await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                await HandleErrorAsync(ex).ConfigureAwait(false);
+            }
+        }
+    }
+
+    protected virtual async Task OpenRenameDialogAsync(DirectoryContentDto content)
+    {
+        if (content.IsDirectory)
+        {
+            await OpenRenameDirectoryDialogAsync(content.Id, content.Name, content.ConcurrencyStamp).ConfigureAwait(false);
+        }
+        else
+        {
+            await OpenRenameFileDialogAsync(content.Id, content.Name, content.ConcurrencyStamp).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// Renames with the stamp captured when the row or node was read. If someone else changed the
+    /// folder since then, the server can reject the stale stamp.
+    /// </summary>
+    protected virtual async Task OpenRenameDirectoryDialogAsync(Guid directoryId, string directoryName, string concurrencyStamp)
+    {
+        var parameters = new DialogParameters<RenameDialog>
+        {
+            { x => x.CurrentName, directoryName },
+            { x => x.IsDirectory, true }
+        };
+
+        var result = await (await DialogService.ShowAsync<RenameDialog>(L["Rename"], parameters, new DialogOptions
+        {
+            BackdropClick = false,
+            MaxWidth = MaxWidth.Small,
+            FullWidth = true,
+        }).ConfigureAwait(false)).Result.ConfigureAwait(false);
+
+        if (!result.Canceled)
+        {
+            try
+            {
+                var newName = (string)result.Data;
+
+                await CheckPolicyAsync("FileManagement.DirectoryDescriptor.Update").ConfigureAwait(false);
+
+                await DirectoryDescriptorAppService.RenameAsync(directoryId, new RenameDirectoryInput
+                {
+                    Name = newName,
+                    ConcurrencyStamp = concurrencyStamp
+                }).ConfigureAwait(false);
+
+                // The cached route entry is renamed before the breadcrumbs are rebuilt, since the
+                // breadcrumbs read their names from DirectoryRoutes.
+                ChangeDirectoryRouteName(directoryId, newName);
+
+                await InitDirectoryDescriptorTreeAsync().ConfigureAwait(false);
+
+                UpdateBreadcrumbs();
+
+                await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                await HandleErrorAsync(ex).ConfigureAwait(false);
+            }
+        }
+    }
+
+    protected virtual async Task OpenRenameFileDialogAsync(Guid fileId, string fileName, string concurrencyStamp)
+    {
+        var parameters = new DialogParameters<RenameDialog>
+        {
+            { x => x.CurrentName, fileName },
+            { x => x.IsDirectory, false }
+        };
+
+        var result = await (await DialogService.ShowAsync<RenameDialog>(L["Rename"], parameters, new DialogOptions
+        {
+            BackdropClick = false,
+            MaxWidth = MaxWidth.Small,
+            FullWidth = true,
+        }).ConfigureAwait(false)).Result.ConfigureAwait(false);
+
+        if (!result.Canceled)
+        {
+            try
+            {
+                var newName = (string)result.Data;
+
+                await CheckPolicyAsync("FileManagement.FileDescriptor.Update").ConfigureAwait(false);
+
+                await FileDescriptorAppService.RenameAsync(fileId, new RenameFileInput() { Name = newName, ConcurrencyStamp = concurrencyStamp }).ConfigureAwait(false);
+
+                await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                await HandleErrorAsync(ex).ConfigureAwait(false);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Routes not on the current path are left alone. An unknown id does nothing.
+    /// </summary>
+    protected virtual void ChangeDirectoryRouteName(Guid routeId, string name)
+    {
+        var route = DirectoryRoutes.FirstOrDefault(x => x.Id == routeId);
+        if (route != null)
+        {
+            route.Name = name;
+        }
+    }
+
+    /// <summary>
+    /// Appends to the route, so it assumes the folder is a direct child of the current one, which
+    /// holds for rows in the grid.
+    /// </summary>
+    protected virtual async Task OpenFolderAsync(DirectoryContentDto content)
+    {
+        DirectoryContentRequestInput.Id = content.Id;
+        DirectoryRoutes.Add(content);
+        ExpandToNode(content.Id);
+        UpdateBreadcrumbs();
+        await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// The second-to-last route is the parent. With a single route, ElementAtOrDefault(-1) gives
+    /// null, meaning the root. Last() needs a non-empty route, and the Go Up button is disabled
+    /// when the route is empty.
+    /// </summary>
+    protected virtual async Task GoUpFolderAsync()
+    {
+        var destination = DirectoryRoutes.ElementAtOrDefault(DirectoryRoutes.Count - 2);
+        DirectoryContentRequestInput.Id = destination?.Id;
+        CollapseNode(DirectoryRoutes.Last().Id);
+        DirectoryRoutes.RemoveAt(DirectoryRoutes.Count - 1);
+        UpdateBreadcrumbs();
+        await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Uploads go to the current folder, or to the root when there is no route. The dialog uses the
+    /// service it is given to do the uploads.
+    /// </summary>
+    protected virtual async Task OpenUploadFilesDialogAsync()
+    {
+        var parameters = new DialogParameters<UploadFilesDialog>
+        {
+            { x => x.DirectoryId, DirectoryRoutes.LastOrDefault()?.Id },
+            { x => x.FileDescriptorAppService, FileDescriptorAppService },
+            { x => x.DirectoryContentRequestInput, DirectoryContentRequestInput }
+        };
+
+        var result = await (await DialogService.ShowAsync<UploadFilesDialog>(L["UploadFiles"], parameters, new DialogOptions
+        {
+            BackdropClick = false,
+            MaxWidth = MaxWidth.Medium,
+            FullWidth = true,
+        }).ConfigureAwait(false)).Result.ConfigureAwait(false);
+
+        // Any non-cancelled close refreshes the list and the storage usage, since the dialog
+        // itself saved the files.
+        if (!result.Canceled)
+        {
+            await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+            await LoadStorageSizeInfoAsync().ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// A null newDirectoryId from the dialog means the root. For folders, the tree is rebuilt
+    /// because the hierarchy changed.
+    /// </summary>
+    protected virtual async Task OpenMoveContentDialogAsync(Guid contentId, string concurrencyStamp, bool isDirectory, bool reBuildRoute = false)
+    {
+        var parameters = new DialogParameters<MoveContentDialog>
+        {
+            { x => x.ContentId, contentId },
+            { x => x.ConcurrencyStamp, concurrencyStamp },
+            { x => x.IsDirectory, isDirectory },
+            { x => x.DirectoryDescriptorAppService, DirectoryDescriptorAppService }
+        };
+
+        var result = await (await DialogService.ShowAsync<MoveContentDialog>(L["Move"], parameters, new DialogOptions
+        {
+            BackdropClick = false,
+            MaxWidth = MaxWidth.Small,
+            FullWidth = true,
+        }).ConfigureAwait(false)).Result.ConfigureAwait(false);
+
+        if (!result.Canceled)
+        {
+            try
+            {
+                var newDirectoryId = (Guid?)result.Data;
+
+                if (isDirectory)
+                {
+                    await CheckPolicyAsync("FileManagement.DirectoryDescriptor.Update").ConfigureAwait(false);
+
+                    await DirectoryDescriptorAppService.MoveAsync(new MoveDirectoryInput()
+                    {
+                        Id = contentId,
+                        NewParentId = newDirectoryId,
+                        ConcurrencyStamp = concurrencyStamp
+                    }).ConfigureAwait(false);
+
+                    await InitDirectoryDescriptorTreeAsync().ConfigureAwait(false);
+
+                    if (reBuildRoute)
+                    {
+                        // Reselects the moved folder in the rebuilt tree so the route and
+                        // breadcrumbs show its new ancestors. First throws if the moved folder is
+                        // missing from the flat list.
+                        await OnSelectedDirectoryNodeChangedAsync(DirectoryDescriptorTree.First()
+                            .DirectoryDescriptorInfos.First(x => x.Id == contentId)).ConfigureAwait(false);
+                    }
+                }
+                else
+                {
+                    await CheckPolicyAsync("FileManagement.FileDescriptor.Update").ConfigureAwait(false);
+
+                    await FileDescriptorAppService.MoveAsync(new MoveFileInput()
+                    {
+                        Id = contentId,
+                        NewDirectoryId = newDirectoryId,
+                        ConcurrencyStamp = concurrencyStamp
+                    }).ConfigureAwait(false);
+                }
+
+                await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                await HandleErrorAsync(ex).ConfigureAwait(false);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Folders cannot be previewed. Whether files can is decided by CanPreview.
+    /// </summary>
+    protected virtual async Task PreviewFileAsync(DirectoryContentDto content)
+    {
+        if (content.IsDirectory)
+        {
+            return;
+        }
+
+        var previewUrl = await GetPreviewUrlAsync(content).ConfigureAwait(false);
+
+        var parameters = new DialogParameters<PreviewFileDialog>
+        {
+            { x => x.FileName, content.Name },
+            { x => x.PreviewUrl, previewUrl }
+        };
+
+        await DialogService.ShowAsync<PreviewFileDialog>($"{L["Preview"]} - {content.Name}", parameters, new DialogOptions
+        {
+            BackdropClick = false,
+            MaxWidth = MaxWidth.ExtraLarge,
+            FullWidth = true,
+        }).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Builds a tokenized download URL that the preview dialog loads, which lets it be fetched
+    /// without the page's own request. A new token is requested every time.
+    /// </summary>
+    protected virtual async Task<string> GetPreviewUrlAsync(DirectoryContentDto content)
+    {
+        var baseUrl = await ServerUrlProvider.GetBaseUrlAsync("FileManagement").ConfigureAwait(false);
+        var downloadToken = await FileDescriptorAppService.GetDownloadTokenAsync(content.Id).ConfigureAwait(false);
+        // The UI culture is preferred and is added as a query parameter. An empty name adds no
+        // culture parameter.
+        var culture = System.Globalization.CultureInfo.CurrentUICulture.Name ?? System.Globalization.CultureInfo.CurrentCulture.Name;
+        if (!culture.IsNullOrEmpty())
+        {
+            culture = "&culture=" + culture;
+        }
+        // For example:
+        // "{base}api/file-management/file-descriptor/download/{id}?token=abc&culture=en-US".
+        return $"{baseUrl}{DownloadEndpoint}/{content.Id}?token={downloadToken.Token}{culture}";
+    }
+
+    protected virtual async Task OpenShareDialogAsync(DirectoryContentDto content)
+    {
+        // The full descriptor is fetched, rather than using the row, so the dialog shows current
+        // sharing state.
+        var fileDescriptor = await FileDescriptorAppService.GetAsync(content.Id).ConfigureAwait(false);
+
+        var parameters = new DialogParameters<ShareFileDialog>
+        {
+            { x => x.FileDescriptor, fileDescriptor }
+        };
+
+        var result = await (await DialogService.ShowAsync<ShareFileDialog>(L["ShareFile", fileDescriptor.Name], parameters, new DialogOptions
+        {
+            BackdropClick = false,
+            MaxWidth = MaxWidth.Small,
+            FullWidth = true,
+        }).ConfigureAwait(false)).Result.ConfigureAwait(false);
+
+        if (!result.Canceled)
+        {
+            try
+            {
+                // The dialog returns a bool, where true turns sharing on and false turns it off.
+                var enableSharing = (bool)result.Data;
+                await FileDescriptorAppService.ShareFileAsync(fileDescriptor.Id, enableSharing).ConfigureAwait(false);
+                await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                await HandleErrorAsync(ex).ConfigureAwait(false);
+            }
+        }
+    }
+
+    protected virtual async Task CopyShareFileLinkAsync(string token)
+    {
+        // Uses the default base URL, not the "FileManagement" one used for downloads. Writing to
+        // the clipboard goes through the browser API and can fail in contexts the browser does not
+        // allow.
+        var url = $"{await ServerUrlProvider.GetBaseUrlAsync()}shared/{token}";
+        await JSRuntime.InvokeVoidAsync(
+            "navigator.clipboard.writeText",
+            url)
+        .ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// forceLoad makes the browser request the URL directly instead of routing it inside Blazor, so
+    /// the server's file response is received as a download.
+    /// </summary>
+    protected virtual async Task DownloadFile(DirectoryContentDto content)
+    {
+        var baseUrl = await ServerUrlProvider.GetBaseUrlAsync("FileManagement").ConfigureAwait(false);
+        var downloadToken = await FileDescriptorAppService.GetDownloadTokenAsync(content.Id).ConfigureAwait(false);
+        var culture = System.Globalization.CultureInfo.CurrentUICulture.Name ?? System.Globalization.CultureInfo.CurrentCulture.Name;
+        if (!culture.IsNullOrEmpty())
+        {
+            culture = "&culture=" + culture;
+        }
+        NavigationManager.NavigateTo(forceLoad: true, uri: $"{baseUrl}{DownloadEndpoint}/{content.Id}?token={downloadToken.Token}{culture}");
+    }
+
+    protected virtual bool CanPreview(DirectoryContentDto content)
+    {
+        return !content.IsDirectory && FileTypeHelper.IsImage(content.Name);
+    }
+
+    protected virtual string GetFileIcon(DirectoryContentDto content)
+    {
+        if (content.IsDirectory)
+        {
+            return $"<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>";
+        }
+
+        var extension = Path.GetExtension(content.Name)?.ToLowerInvariant();
+        return extension switch
+        {
+            ".pdf" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M20 2H8c-1.1 0-2 .9-2 2v12c0 1.1.9 2 2 2h12c1.1 0 2-.9 2-2V4c0-1.1-.9-2-2-2zm-8.5 7.5c0 .83-.67 1.5-1.5 1.5H9v2H7.5V7H10c.83 0 1.5.67 1.5 1.5v1zm5 2c0 .83-.67 1.5-1.5 1.5h-2.5V7H15c.83 0 1.5.67 1.5 1.5v3zm4-3H19v1h1.5V11H19v2h-1.5V7h3v1.5zM9 9.5h1v-1H9v1zM4 6H2v14c0 1.1.9 2 2 2h14v-2H4V6zm10 5.5h1v-3h-1v3z\"/>",
+            ".doc" or ".docx" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zm2 16H8v-2h8v2zm0-4H8v-2h8v2zm-3-5V3.5L18.5 9H13z\"/>",
+            ".xls" or ".xlsx" => "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M10 10.02h5V21h-5zM17 21h3c1.1 0 2-.9 2-2v-9h-5v11zm3-18H5c-1.1 0-2 .9-2 2v3h19V5c0-1.1-.9-2-2-2zM3 19c0 1.1.9 2 2 2h3V10H3v9z\"/>",
+            ".ppt" or ".pptx" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 8v8l5-4-5-4zm9-5H5c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h14c1.1 0 2-.9 2-2V5c0-1.1-.9-2-2-2zm0 16H5V5h14v14z\"/>",
+            ".png" or ".jpg" or ".gif" or ".bmp" or ".svg" or ".jpeg" or ".webp" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M21 19V5c0-1.1-.9-2-2-2H5c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h14c1.1 0 2-.9 2-2zM8.5 13.5l2.5 3.01L14.5 12l4.5 6H5l3.5-4.5z\"/>",
+            ".mp3" or ".wav" or ".ogg" or ".flac" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M14,2H6C4.9,2,4.01,2.9,4.01,4L4,20c0,1.1,0.89,2,1.99,2H18c1.1,0,2-0.9,2-2V8L14,2z M16,13h-3v3.75 c0,1.24-1.01,2.25-2.25,2.25S8.5,17.99,8.5,16.75c0-1.24,1.01-2.25,2.25-2.25c0.46,0,0.89,0.14,1.25,0.38V11h4V13z M13,9V3.5 L18.5,9H13z\"/></g>",
+            ".mp4" or ".mkv" or ".mov" or ".wmv" or ".avi" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M14,2H6.01c-1.1,0-2,0.89-2,2L4,20c0,1.1,0.9,2,2,2h12c1.1,0,2-0.9,2-2V8L14,2z M13,9V3.5L18.5,9H13z M14,14l2-1.06v4.12 L14,16v1c0,0.55-0.45,1-1,1H9c-0.55,0-1-0.45-1-1v-4c0-0.55,0.45-1,1-1h4c0.55,0,1,0.45,1,1V14z\"/></g>",
+            ".zip" or ".rar" or ".tar" or ".7z" or ".gz" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M20,6h-8l-2-2H4C2.9,4,2.01,4.9,2.01,6L2,18c0,1.1,0.9,2,2,2h16c1.1,0,2-0.9,2-2V8C22,6.9,21.1,6,20,6z M18,12h-2v2h2v2h-2 v2h-2v-2h2v-2h-2v-2h2v-2h-2V8h2v2h2V12z\"/></g>",
+            ".txt" or ".log" or ".md" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M20.41,8.41l-4.83-4.83C15.21,3.21,14.7,3,14.17,3H5C3.9,3,3,3.9,3,5v14c0,1.1,0.9,2,2,2h14c1.1,0,2-0.9,2-2V9.83 C21,9.3,20.79,8.79,20.41,8.41z M7,7h7v2H7V7z M17,17H7v-2h10V17z M17,13H7v-2h10V13z\"/></g>",
+            ".css" or ".java" or ".html" or ".cs" or ".js" or ".ts" or ".py" => "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M9.4 16.6L4.8 12l4.6-4.6L8 6l-6 6 6 6 1.4-1.4zm5.2 0l4.6-4.6-4.6-4.6L16 6l6 6-6 6-1.4-1.4z\"/>",
+            _ => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 2c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6H6zm7 7V3.5L18.5 9H13z\"/>"
+        };
+    }
+
+    /// <summary>
+    /// Expands the node and then each ancestor up to the top, so the node becomes visible. Ids not
+    /// in the tree are ignored.
+    /// </summary>
+    protected virtual void ExpandToNode(Guid? id)
+    {
+        if (id == null)
+        {
+            return;
+        }
+
+        var treeNode = DirectoryDescriptorTree.First().DirectoryDescriptorInfos.FirstOrDefault(x => x.Id == id);
+        if (treeNode != null)
+        {
+            treeNode.SetExpanded(true);
+            if (treeNode.ParentId != null)
+            {
+                ExpandToNode(treeNode.ParentId);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Collapses the node and every descendant, so reopening it later does not show old deep
+    /// expansion.
+    /// </summary>
+    protected virtual void CollapseNode(Guid? id)
+    {
+        if (id == null)
+        {
+            return;
+        }
+
+        var treeNode = DirectoryDescriptorTree.First().DirectoryDescriptorInfos.FirstOrDefault(x => x.Id == id);
+        if (treeNode != null)
+        {
+            treeNode.SetExpanded(false);
+            foreach (var child in treeNode.Children)
+            {
+                CollapseNode(child.Id);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Every folder is closed but the root stays open, so top-level folders remain visible.
+    /// </summary>
+    protected virtual void CollapseAllNodes()
+    {
+        DirectoryDescriptorTree.First().DirectoryDescriptorInfos.ForEach(x => x.SetExpanded(false));
+        DirectoryDescriptorTree.First().SetExpanded(true);
+    }
+
+    protected virtual async Task CheckPolicyAsync(string policyName)
+    {
+        await AuthorizationService.CheckAsync(policyName).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Values below 1024 are shown in bytes, including 0 and negative numbers. Otherwise exp is the
+    /// power of 1024. For example, 1536 gives exp 1, so "1.50 KB". The suffix table reaches EB,
+    /// which covers the range of long.
+    /// </summary>
+    protected virtual string FormatBytes(long bytes)
+    {
+        const int suffixInterval = 1024;
+        if (bytes < suffixInterval)
+        {
+            return $"{bytes} B";
+        }
+
+        var exp = (int)(Math.Log(bytes) / Math.Log(suffixInterval));
+        return $"{bytes / Math.Pow(suffixInterval, exp):F2} {"KMGTPE"[exp - 1]}B";
+    }
+
+    /// <summary>
+    /// A failure is reported and the previous value is kept, so the storage panel is not hidden by
+    /// a failed refresh.
+    /// </summary>
+    protected virtual async Task LoadStorageSizeInfoAsync()
+    {
+        try
+        {
+            StorageSizeInfo = await FileDescriptorAppService.GetStorageSizeInfoAsync().ConfigureAwait(false);
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// Returns 0 when the info is missing or there is no maximum size, which avoids dividing by
+    /// zero. The result is capped at 100 when usage is over the quota. For example, 750 of 1000
+    /// gives 75.
+    /// </summary>
+    protected virtual double GetStoragePercentage()
+    {
+        if (StorageSizeInfo == null || StorageSizeInfo.MaxStorageSize == 0)
+        {
+            return 0;
+        }
+
+        return Math.Min((StorageSizeInfo.TotalUsedSize / (double)StorageSizeInfo.MaxStorageSize) * 100, 100);
+    }
+
+    /// <summary>
+    /// At 90% or more the bar uses the error color, at 75% or more the warning color, and below
+    /// that the primary color.
+    /// </summary>
+    protected virtual Color GetStorageProgressColor()
+    {
+        var percentage = GetStoragePercentage();
+
+        if (percentage >= 90)
+        {
+            return Color.Error;
+        }
+
+        if (percentage >= 75)
+        {
+            return Color.Warning;
+        }
+
+        return Color.Primary;
+    }
+
+    /// <summary>
+    /// The page is built in code rather than markup. Sequence numbers are fixed literals grouped in
+    /// ranges, and they must stay unique and stable for diffing to work.
+    /// </summary>
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<PageHeader>(0);
+        builder.AddComponentParameter(1, "Title", L["Menu:FileManagement"].Value);
+        builder.AddComponentParameter(2, "BreadcrumbItems", BreadcrumbItems);
+        builder.CloseComponent();
+
+        builder.OpenComponent<MudCard>(4);
+        builder.AddComponentParameter(5, "Elevation", 0);
+        builder.AddComponentParameter(6, "Class", "border");
+        builder.AddAttribute(7, "ChildContent", (RenderFragment)(cardBuilder =>
+        {
+            cardBuilder.OpenComponent<MudCardContent>(8);
+            cardBuilder.AddAttribute(9, "ChildContent", (RenderFragment)(contentBuilder =>
+            {
+                contentBuilder.OpenComponent<MudGrid>(10);
+                contentBuilder.AddAttribute(11, "ChildContent", (RenderFragment)(gridBuilder =>
+                {
+                    gridBuilder.OpenComponent<MudItem>(12);
+                    gridBuilder.AddComponentParameter(13, "xs", 12);
+                    gridBuilder.AddComponentParameter(14, "md", 4);
+                    gridBuilder.AddComponentParameter(15, "lg", 3);
+                    gridBuilder.AddAttribute(16, "ChildContent", (RenderFragment)(itemBuilder =>
+                    {
+                        itemBuilder.OpenComponent<MudStack>(17);
+                        itemBuilder.AddComponentParameter(18, "Spacing", 2);
+                        itemBuilder.AddComponentParameter(19, "Class", "pa-2");
+                        itemBuilder.AddAttribute(20, "ChildContent", (RenderFragment)BuildDirectoryPanel);
+                        itemBuilder.CloseComponent();
+                    }));
+                    gridBuilder.CloseComponent();
+
+                    gridBuilder.OpenComponent<MudItem>(51);
+                    gridBuilder.AddComponentParameter(52, "xs", 12);
+                    gridBuilder.AddComponentParameter(53, "md", 8);
+                    gridBuilder.AddComponentParameter(54, "lg", 9);
+                    gridBuilder.AddAttribute(55, "ChildContent", (RenderFragment)(itemBuilder =>
+                    {
+                        itemBuilder.OpenComponent<MudStack>(56);
+                        itemBuilder.AddComponentParameter(57, "Spacing", 2);
+                        itemBuilder.AddComponentParameter(58, "Class", "pa-2");
+                        itemBuilder.AddAttribute(59, "ChildContent", (RenderFragment)BuildContentPanel);
+                        itemBuilder.CloseComponent();
+                    }));
+                    gridBuilder.CloseComponent();
+                }));
+                contentBuilder.CloseComponent();
+            }));
+            cardBuilder.CloseComponent();
+        }));
+        builder.CloseComponent();
+    }
+
+    private void BuildDirectoryPanel(RenderTreeBuilder builder)
+    {
+        if (HasFileCreatePermission)
+        {
+            builder.OpenComponent<MudButton>(21);
+            builder.AddComponentParameter(22, "Variant", Variant.Filled);
+            builder.AddComponentParameter(23, "Color", Color.Primary);
+            builder.AddComponentParameter(24, "StartIcon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M5,20h14v-2H5V20z M5,10h4v6h6v-6h4l-7-7L5,10z\"/></g>");
+            builder.AddComponentParameter(25, "FullWidth", true);
+            builder.AddComponentParameter(26, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenUploadFilesDialogAsync));
+            builder.AddAttribute(27, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(28, L["UploadFiles"].Value)));
+            builder.CloseComponent();
+        }
+
+        if (HasDirectoryCreatePermission)
+        {
+            builder.OpenComponent<MudButton>(29);
+            builder.AddComponentParameter(30, "Color", Color.Primary);
+            builder.AddComponentParameter(31, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M20 6h-8l-2-2H4c-1.11 0-1.99.89-1.99 2L2 18c0 1.11.89 2 2 2h16c1.11 0 2-.89 2-2V8c0-1.11-.89-2-2-2zm-1 8h-3v3h-2v-3h-3v-2h3V9h2v3h3v2z\"/>");
+            builder.AddComponentParameter(32, "FullWidth", true);
+            builder.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenCreateDirectoryDialogAsync()));
+            builder.AddAttribute(34, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(35, L["CreateFolder"].Value)));
+            builder.CloseComponent();
+        }
+
+        // The tree is shown only when at least one folder exists. Otherwise a "no directory"
+        // message is shown.
+        if (DirectoryDescriptorTree?.First()?.Children?.Any() == true)
+        {
+            builder.OpenComponent<MudTreeView<DirectoryDescriptorTreeModel>>(36);
+            builder.AddComponentParameter(37, "Dense", true);
+            builder.AddComponentParameter(38, "Hover", true);
+            builder.AddComponentParameter(39, "SelectedValue", _selectedTreeValue);
+            builder.AddComponentParameter(40, "SelectedValueChanged", EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, OnTreeNodeSelectedAsync));
+            builder.AddComponentParameter(41, "Color", Color.Primary);
+            builder.AddAttribute(42, "ChildContent", (RenderFragment)(treeBuilder => treeBuilder.AddContent(43, RenderTreeNodes(DirectoryDescriptorTree))));
+            builder.CloseComponent();
+            return;
+        }
+
+        builder.OpenComponent<MudText>(44);
+        builder.AddComponentParameter(45, "Typo", Typo.body2);
+        builder.AddComponentParameter(46, "Color", Color.Default);
+        builder.AddComponentParameter(47, "Class", "mt-2");
+        builder.AddAttribute(48, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(49, L["ThereIsNoDirectory"].Value)));
+        builder.CloseComponent();
+    }
+
+    private void BuildContentPanel(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<MudBreadcrumbs>(60);
+        builder.AddComponentParameter(61, "Items", (IReadOnlyList<BreadcrumbItem>)DirectoryBreadcrumbs);
+        builder.AddComponentParameter(62, "Class", "pa-0");
+        builder.AddAttribute(63, "ItemTemplate", (RenderFragment<BreadcrumbItem>)(item => linkBuilder =>
+        {
+            linkBuilder.OpenComponent<MudLink>(64);
+            linkBuilder.AddComponentParameter(65, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnBreadcrumbClickedAsync(item)));
+            linkBuilder.AddComponentParameter(66, "Color", Color.Default);
+            linkBuilder.AddComponentParameter(67, "Underline", Underline.Hover);
+            linkBuilder.AddAttribute(68, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(69, item.Text)));
+            linkBuilder.CloseComponent();
+        }));
+        builder.CloseComponent();
+
+        builder.OpenComponent<MudStack>(71);
+        builder.AddComponentParameter(72, "Row", true);
+        builder.AddComponentParameter(73, "Spacing", 2);
+        builder.AddComponentParameter(74, "AlignItems", AlignItems.Center);
+        builder.AddAttribute(75, "ChildContent", (RenderFragment)(toolbarBuilder =>
+        {
+            toolbarBuilder.OpenComponent<MudButton>(76);
+            toolbarBuilder.AddComponentParameter(77, "Color", Color.Default);
+            toolbarBuilder.AddComponentParameter(78, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M4 12l1.41 1.41L11 7.83V20h2V7.83l5.58 5.59L20 12l-8-8-8 8z\"/>");
+            // Disabled at the root. GoUpFolderAsync relies on this because it reads the last
+            // route.
+            toolbarBuilder.AddComponentParameter(79, "Disabled", DirectoryRoutes != null && !DirectoryRoutes.Any());
+            toolbarBuilder.AddComponentParameter(80, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoUpFolderAsync));
+            toolbarBuilder.AddAttribute(81, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(82, L["GoUpFolder"].Value)));
+            toolbarBuilder.CloseComponent();
+
+            toolbarBuilder.OpenComponent<MudTextField<string>>(84);
+            toolbarBuilder.AddComponentParameter(85, "Label", L["Filter"].Value);
+            toolbarBuilder.AddComponentParameter(86, "Adornment", Adornment.End);
+            toolbarBuilder.AddComponentParameter(87, "AdornmentIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+            toolbarBuilder.AddComponentParameter(88, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSearchDirectoryContentAsync));
+            // With Immediate false, the filter value updates on blur or enter. The search only
+            // runs when the adornment is clicked.
+            toolbarBuilder.AddComponentParameter(89, "Immediate", false);
+            toolbarBuilder.AddComponentParameter(90, "Margin", Margin.Dense);
+            toolbarBuilder.AddComponentParameter(91, "Class", "flex-grow-1");
+            toolbarBuilder.AddComponentParameter(92, "Value", DirectoryContentRequestInput.Filter);
+            toolbarBuilder.AddComponentParameter(93, "ValueChanged", EventCallback.Factory.Create<string>(this, value => DirectoryContentRequestInput.Filter = value));
+            toolbarBuilder.CloseComponent();
+        }));
+        builder.CloseComponent();
+
+        builder.OpenComponent<MudDataGrid<DirectoryContentDto>>(95);
+        builder.AddComponentParameter(96, "ServerData", new Func<GridState<DirectoryContentDto>, CancellationToken, Task<GridData<DirectoryContentDto>>>(LoadServerDataAsync));
+        builder.AddComponentParameter(97, "Dense", true);
+        builder.AddComponentParameter(98, "Hover", true);
+        builder.AddComponentParameter(99, "RowsPerPage", PageSize);
+        builder.AddComponentParameter(100, "FixedHeader", true);
+        builder.AddAttribute(101, "Columns", (RenderFragment)(columnsBuilder =>
+        {
+            columnsBuilder.OpenComponent<TemplateColumn<DirectoryContentDto>>(102);
+            columnsBuilder.AddComponentParameter(103, "Title", "");
+            // The actions column has no sort key, so it cannot be sorted or filtered.
+            columnsBuilder.AddComponentParameter(104, "SortBy", null);
+            columnsBuilder.AddComponentParameter(105, "Filterable", false);
+            columnsBuilder.AddComponentParameter(106, "CellStyle", "width:50px;");
+            columnsBuilder.AddComponentParameter(107, "CellTemplate", ActionsColumnTemplate);
+            columnsBuilder.CloseComponent();
+
+            columnsBuilder.OpenComponent<TemplateColumn<DirectoryContentDto>>(109);
+            columnsBuilder.AddComponentParameter(110, "Title", L["Name"].Value);
+            // The SortBy lambda gives the column its sort name. The server receives the name, not
+            // the lambda.
+            columnsBuilder.AddComponentParameter(111, "SortBy", new Func<DirectoryContentDto, object>(x => x.Name));
+            columnsBuilder.AddComponentParameter(112, "CellTemplate", NameColumnTemplate);
+            columnsBuilder.CloseComponent();
+
+            columnsBuilder.OpenComponent<TemplateColumn<DirectoryContentDto>>(114);
+            columnsBuilder.AddComponentParameter(115, "Title", L["Size"].Value);
+            columnsBuilder.AddComponentParameter(116, "CellTemplate", SizeColumnTemplate);
+            columnsBuilder.CloseComponent();
+
+            // The shared link column is added only for users with the share permission.
+            if (HasFileSharePermission)
+            {
+                columnsBuilder.OpenComponent<TemplateColumn<DirectoryContentDto>>(117);
+                columnsBuilder.AddComponentParameter(118, "Title", L["SharedLink"].Value);
+                columnsBuilder.AddComponentParameter(119, "CellTemplate", SharedLinkColumnTemplate);
+                columnsBuilder.CloseComponent();
+            }
+        }));
+        builder.AddAttribute(120, "NoRecordsContent", (RenderFragment)(emptyBuilder =>
+        {
+            emptyBuilder.OpenComponent<MudText>(121);
+            emptyBuilder.AddComponentParameter(122, "Typo", Typo.body2);
+            emptyBuilder.AddAttribute(123, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(124, L["ThereIsNoData"].Value)));
+            emptyBuilder.CloseComponent();
+        }));
+        builder.AddAttribute(125, "PagerContent", (RenderFragment)(pagerBuilder =>
+        {
+            pagerBuilder.OpenComponent<MudDataGridPager<DirectoryContentDto>>(126);
+            pagerBuilder.CloseComponent();
+        }));
+        // The grid reference is captured here. Handlers that call _dataGrid.ReloadServerData need
+        // the grid to have rendered once.
+        builder.AddComponentReferenceCapture(127, value => _dataGrid = (MudDataGrid<DirectoryContentDto>)value);
+        builder.CloseComponent();
+
+        // The storage panel stays hidden until storage info has loaded at least once.
+        if (StorageSizeInfo != null)
+        {
+            builder.OpenComponent<MudPaper>(128);
+            builder.AddComponentParameter(129, "Class", "pa-3");
+            builder.AddComponentParameter(130, "Elevation", 0);
+            builder.AddComponentParameter(131, "Outlined", true);
+            builder.AddAttribute(132, "ChildContent", (RenderFragment)(paperBuilder =>
+            {
+                paperBuilder.OpenComponent<MudStack>(133);
+                paperBuilder.AddComponentParameter(134, "Spacing", 1);
+                paperBuilder.AddAttribute(135, "ChildContent", (RenderFragment)(storageBuilder =>
+                {
+                    storageBuilder.OpenComponent<MudStack>(136);
+                    storageBuilder.AddComponentParameter(137, "Row", true);
+                    storageBuilder.AddComponentParameter(138, "AlignItems", AlignItems.Center);
+                    storageBuilder.AddComponentParameter(139, "Spacing", 2);
+                    storageBuilder.AddAttribute(140, "ChildContent", (RenderFragment)(headerBuilder =>
+                    {
+                        headerBuilder.OpenComponent<MudIcon>(141);
+                        headerBuilder.AddComponentParameter(142, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M2 20h20v-4H2v4zm2-3h2v2H4v-2zM2 4v4h20V4H2zm4 3H4V5h2v2zm-4 7h20v-4H2v4zm2-3h2v2H4v-2z\"/>");
+                        headerBuilder.AddComponentParameter(143, "Size", Size.Small);
+                        headerBuilder.AddComponentParameter(144, "Color", Color.Primary);
+                        headerBuilder.CloseComponent();
+
+                        headerBuilder.OpenComponent<MudText>(146);
+                        headerBuilder.AddComponentParameter(147, "Typo", Typo.body2);
+                        headerBuilder.AddAttribute(148, "ChildContent", (RenderFragment)(textBuilder =>
+                            textBuilder.AddContent(149, L["StorageSizeUsage", StorageSizeInfo.FormattedUsedSize, StorageSizeInfo.FormattedMaxSize].Value)));
+                        headerBuilder.CloseComponent();
+                    }));
+                    storageBuilder.CloseComponent();
+
+                    storageBuilder.OpenComponent<MudProgressLinear>(151);
+                    storageBuilder.AddComponentParameter(152, "Value", GetStoragePercentage());
+                    storageBuilder.AddComponentParameter(153, "Color", GetStorageProgressColor());
+                    storageBuilder.AddComponentParameter(154, "Rounded", true);
+                    storageBuilder.AddComponentParameter(155, "Size", Size.Small);
+                    storageBuilder.CloseComponent();
+
+                    storageBuilder.OpenComponent<MudStack>(157);
+                    storageBuilder.AddComponentParameter(158, "Row", true);
+                    storageBuilder.AddComponentParameter(159, "Justify", Justify.SpaceBetween);
+                    storageBuilder.AddAttribute(160, "ChildContent", (RenderFragment)(footerBuilder =>
+                    {
+                        footerBuilder.OpenComponent<MudText>(161);
+                        footerBuilder.AddComponentParameter(162, "Typo", Typo.caption);
+                        footerBuilder.AddAttribute(163, "ChildContent", (RenderFragment)(textBuilder =>
+                        {
+                            textBuilder.AddContent(164, GetStoragePercentage().ToString("F1"));
+                            textBuilder.AddMarkupContent(165, "%");
+                        }));
+                        footerBuilder.CloseComponent();
+
+                        footerBuilder.OpenComponent<MudText>(167);
+                        footerBuilder.AddComponentParameter(168, "Typo", Typo.caption);
+                        footerBuilder.AddAttribute(169, "ChildContent", (RenderFragment)(textBuilder =>
+                        {
+                            // Zero or a negative available size is shown as full.
+                            if (StorageSizeInfo.AvailableSize > 0)
+                            {
+                                textBuilder.AddContent(170, $"{L["Available"]}: {StorageSizeInfo.FormattedAvailableSize}");
+                                return;
+                            }
+
+                            textBuilder.AddContent(171, L["Full"].Value);
+                        }));
+                        footerBuilder.CloseComponent();
+                    }));
+                    storageBuilder.CloseComponent();
+                }));
+                paperBuilder.CloseComponent();
+            }));
+            builder.CloseComponent();
+        }
+    }
+
+    /// <summary>
+    /// Nodes with an Id get the custom body with actions. The root node with a null Id gets plain
+    /// text and no actions, because its callbacks would read Id.Value.
+    /// </summary>
+    private RenderFragment RenderTreeNodes(List<DirectoryDescriptorTreeModel> nodes) => builder =>
+    {
+        foreach (var node in nodes)
+        {
+            if (node.Id.HasValue)
+            {
+                builder.OpenComponent<MudTreeViewItem<DirectoryDescriptorTreeModel>>(172);
+                builder.AddComponentParameter(173, "Value", node);
+                builder.AddComponentParameter(174, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>");
+                builder.AddComponentParameter(175, "IconColor", Color.Primary);
+                builder.AddComponentParameter(176, "CanExpand", node.HasChildren);
+                builder.AddComponentParameter(177, "BodyContent", GetTreeNodeBodyContent(node));
+                builder.AddComponentParameter(178, "Expanded", node.IsExpanded);
+                // Expansion changes from the tree are written back to the node so they last across
+                // re-renders.
+                builder.AddComponentParameter(179, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, value => node.IsExpanded = value));
+                builder.AddAttribute(180, "ChildContent", (RenderFragment)(childBuilder =>
+                {
+                    if (node.HasChildren)
+                    {
+                        childBuilder.AddContent(181, RenderTreeNodes(node.Children));
+                    }
+                }));
+                builder.CloseComponent();
+            }
+            else
+            {
+                builder.OpenComponent<MudTreeViewItem<DirectoryDescriptorTreeModel>>(182);
+                builder.AddComponentParameter(183, "Value", node);
+                builder.AddComponentParameter(184, "Text", node.Name);
+                builder.AddComponentParameter(185, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>");
+                builder.AddComponentParameter(186, "IconColor", Color.Primary);
+                builder.AddComponentParameter(187, "CanExpand", node.HasChildren);
+                builder.AddComponentParameter(188, "Expanded", node.IsExpanded);
+                builder.AddComponentParameter(189, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, value => node.IsExpanded = value));
+                builder.AddAttribute(190, "ChildContent", (RenderFragment)(childBuilder =>
+                {
+                    if (node.HasChildren)
+                    {
+                        childBuilder.AddContent(191, RenderTreeNodes(node.Children));
+                    }
+                }));
+                builder.CloseComponent();
+            }
+        }
+    };
+}
