@@ -1,11 +1,11 @@
 using Microsoft.Extensions.DependencyInjection;
 using Ixtetor.Vcp.AspNetCore.Components.Web.Theming.MudBlazor;
 using Ixtetor.Vcp.AspNetCore.Components.Web.Theming.MudBlazor.Layout;
-using Ixtetor.Vcp.Core.Modularity;
+using Ixtetor.Vcp.Modularity;
 using Ixtetor.Vcp.Mapperly;
 using Ixtetor.Vcp.SettingManagement.Blazor.MudBlazor;
 using Ixtetor.Vcp.UI.Navigation;
-using Ixtetor.FileManagement.Blazor.MudBlazor.Bundling;
+using Ixtetor.FileManagement.Blazor.MudBlazor.Navigation;
 
 namespace Ixtetor.FileManagement.Blazor.MudBlazor;
 
@@ -19,13 +19,13 @@ namespace Ixtetor.FileManagement.Blazor.MudBlazor;
     typeof(VcpSettingManagementBlazorMudBlazorModule),
     typeof(VcpMapperlyModule)
     )]
-public class FileManagementBlazorMudBlazorModule : VcpModule
+public partial class FileManagementBlazorMudBlazorModule : VcpModule
 {
     /// <summary>
     /// Adds the file management entries to both the navigation menu and the layout menu, and
     /// registers the page options.
     /// </summary>
-    public override void ConfigureServices(ServiceConfigurationContext context)
+    public override void PostConfigureServices(ServiceConfigurationContext context)
     {
         // The same items go into the navigation options and the layout menu options, so both menus
         // list the same entries.

@@ -20,7 +20,7 @@ typeof(VcpMapperlyModule),
 typeof(VcpAspNetCoreComponentsWebThemingMudBlazorModule),
 typeof(Vcp.SettingManagement.Blazor.MudBlazor.VcpSettingManagementBlazorMudBlazorModule)
 )]
-public class FileManagementBlazorMudBlazorModule : VcpModule
+public partial class FileManagementBlazorMudBlazorModule : VcpModule
 {
     public override void ConfigureServices(ServiceConfigurationContext context)
     {

@@ -236,8 +236,9 @@ public class FileManagement : FileManagementMudBlazorComponentBase
         if (state.SortDefinitions.Any())
         {
             var sortDefinition = state.SortDefinitions.First();
-            // Produces "Name" or "Name DESC" from the column's SortBy name.
-            DirectoryContentRequestInput.Sorting = $"{sortDefinition.SortBy}{(sortDefinition.Descending ? " DESC" : "")}";
+            // Produces "Name" or "Name DESC"; Name is the one sortable column, and MudBlazor names
+            // a template column's sort by a generated id.
+            DirectoryContentRequestInput.Sorting = $"{nameof(DirectoryContentDto.Name)}{(sortDefinition.Descending ? " DESC" : "")}";
         }
 
         DirectoryContents = await DirectoryDescriptorAppService.GetContentAsync(DirectoryContentRequestInput).ConfigureAwait(false);
@@ -1257,6 +1258,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
             // the lambda.
             columnsBuilder.AddComponentParameter(111, "SortBy", new Func<DirectoryContentDto, object>(x => x.Name));
             columnsBuilder.AddComponentParameter(112, "CellTemplate", NameColumnTemplate);
+            columnsBuilder.AddComponentParameter(113, "Sortable", true);
             columnsBuilder.CloseComponent();
 
             columnsBuilder.OpenComponent<TemplateColumn<DirectoryContentDto>>(114);

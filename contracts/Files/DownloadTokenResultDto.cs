@@ -1,0 +1,6 @@
+namespace Ixtetor.FileManagement.Files;
+
+public class DownloadTokenResultDto
+{
+    public string Token { get; set; } = null!;
+}

@@ -1,0 +1,5 @@
+namespace Ixtetor.FileManagement.Localization;
+
+public class FileManagementResource
+{
+}
