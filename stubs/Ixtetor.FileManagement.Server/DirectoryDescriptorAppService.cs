@@ -47,12 +47,12 @@ public class DirectoryDescriptorAppService(FileManagementStore store) : IDirecto
             var content = directories.Concat(files)
                 .Where(x => string.IsNullOrEmpty(input.Filter) || x.Name.Contains(input.Filter, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(x => x.IsDirectory);
-            var sorted = string.Equals(input.Sorting, "Name DESC", StringComparison.OrdinalIgnoreCase)
+            var sorted = (string.Equals(input.Sorting, "Name DESC", StringComparison.OrdinalIgnoreCase)
                 ? content.ThenByDescending(x => x.Name, StringComparer.OrdinalIgnoreCase)
-                : content.ThenBy(x => x.Name, StringComparer.OrdinalIgnoreCase);
+                : content.ThenBy(x => x.Name, StringComparer.OrdinalIgnoreCase)).ToList();
             return Task.FromResult(new PagedResultDto<DirectoryContentDto>
             {
-                TotalCount = sorted.Count(),
+                TotalCount = sorted.Count,
                 Items = [.. sorted.Skip(input.SkipCount).Take(input.MaxResultCount)]
             });
         }
