@@ -24,10 +24,16 @@ public class FileTests : FileManagementTestContext
         Assert.Empty(page.FindAll(".mud-dialog"));
 
         Click(page, () => TextButton(page, "Upload files"));
-        page.WaitForAssertion(() => page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[994], "big.bin")));
+        page.WaitForAssertion(() => page.FindComponent<InputFile>().UploadFiles(
+            InputFileContent.CreateFromText("c", "c.txt"), InputFileContent.CreateFromBinary(new byte[994], "big.bin")));
         Answer(page, "Upload files");
         page.WaitForAssertion(() => Assert.Contains("There is not enough storage space left for 'big.bin'.", page.Markup));
         Assert.NotNull(page.Find(".mud-dialog"));
+
+        // c.txt was saved before the refusal, so cancelling still refreshes the page.
+        Answer(page, "Cancel");
+        page.WaitForAssertion(() => Assert.Equal(["a.txt", "b.md", "c.txt"], RowNames(page)));
+        page.WaitForAssertion(() => Assert.Contains("8 B of 1000 B used", page.Markup));
     }
 
     [Fact]
@@ -74,6 +80,10 @@ public class FileTests : FileManagementTestContext
         Answer(page, "Save");
         page.WaitForAssertion(() => Assert.Null(Row(page, "a.txt").QuerySelector("td:last-child button")));
         Assert.Null((await ContentAsync()).Single().ShareToken);
+
+        await Files.DeleteAsync((await ContentAsync()).Single().Id);
+        Click(page, () => Button(Row(page, "a.txt"), Icons.Material.Filled.Share));
+        page.WaitForAssertion(() => Assert.Contains("The file does not exist.", page.Markup));
     }
 
     [Fact]
@@ -88,6 +98,11 @@ public class FileTests : FileManagementTestContext
         page.WaitForAssertion(() => Assert.StartsWith($"{DownloadUrl}{file.Id}?token=", navigation.Uri));
         var token = new Uri(navigation.Uri).Query.Split('&')[0]["?token=".Length..];
         Assert.Contains(token, Services.GetRequiredService<FileManagementStore>().Files[file.Id].DownloadTokens);
+
+        // A file deleted since the grid loaded is reported, and the page goes on.
+        await Files.DeleteAsync(file.Id);
+        Click(page, () => Row(page, "a.txt").QuerySelector(".mud-link"));
+        page.WaitForAssertion(() => Assert.Contains("The file does not exist.", page.Markup));
     }
 
     [Fact]
@@ -102,5 +117,10 @@ public class FileTests : FileManagementTestContext
 
         Assert.StartsWith($"{DownloadUrl}{image.Id}?token=", page.WaitForElement(".mud-dialog img").GetAttribute("src"));
         Assert.Contains("Preview - red.png", page.Find(".mud-dialog").TextContent);
+
+        Answer(page, "Close");
+        await Files.DeleteAsync(image.Id);
+        Click(page, () => Button(Row(page, "red.png"), Icons.Material.Filled.Visibility));
+        page.WaitForAssertion(() => Assert.Contains("The file does not exist.", page.Markup));
     }
 }

@@ -51,6 +51,14 @@ public class FolderTests : FileManagementTestContext
         Click(page, () => TreeNode(page, "Sub").QuerySelector("p"));
         page.WaitForAssertion(() => Assert.Equal(["Deep"], RowNames(page)));
         Assert.Equal("All files/Docs/Sub", Breadcrumbs(page));
+
+        // The tree's selection follows the grid, so "All files" still leads back after browsing.
+        Click(page, () => TreeNode(page, "All files"));
+        page.WaitForAssertion(() => Assert.Equal("All files", Breadcrumbs(page)));
+        Click(page, () => Row(page, "Docs").QuerySelector(".mud-link"));
+        page.WaitForAssertion(() => Assert.Equal("All files/Docs", Breadcrumbs(page)));
+        Click(page, () => TreeNode(page, "All files"));
+        page.WaitForAssertion(() => Assert.Equal("All files", Breadcrumbs(page)));
     }
 
     [Fact]
@@ -98,6 +106,15 @@ public class FolderTests : FileManagementTestContext
         Answer(page, "Save");
         page.WaitForAssertion(() => Assert.Equal("All files/Archive/Docs", Breadcrumbs(page)));
         Assert.Equal(["a.txt"], RowNames(page));
+
+        // The dialog lists every folder, past the first page of the folder's content.
+        for (var i = 1; i <= 10; i++)
+        {
+            await CreateFolderAsync($"f{i:00}");
+        }
+
+        Click(page, () => Button(TreeNode(page, "Docs"), Icons.Material.Filled.DriveFileMove));
+        page.WaitForAssertion(() => Assert.Equal(11, DialogFolders(page).Length));
     }
 
     [Fact]

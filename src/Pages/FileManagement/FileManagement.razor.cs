@@ -334,6 +334,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
         DirectoryRoutes.Clear();
 
         DirectoryContentRequestInput.Id = directoryNode.Id;
+        _selectedTreeValue = directoryNode;
 
         BuildDirectoryRoutesBySelectedDirectoryNode(directoryNode);
 
@@ -700,6 +701,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
         DirectoryContentRequestInput.Id = content.Id;
         DirectoryRoutes.Add(content);
         ExpandToNode(content.Id);
+        _selectedTreeValue = DirectoryDescriptorTree?.First().DirectoryDescriptorInfos.FirstOrDefault(x => x.Id == content.Id);
         UpdateBreadcrumbs();
         await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
     }
@@ -715,6 +717,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
         DirectoryContentRequestInput.Id = destination?.Id;
         CollapseNode(DirectoryRoutes.Last().Id);
         DirectoryRoutes.RemoveAt(DirectoryRoutes.Count - 1);
+        _selectedTreeValue = destination == null ? DirectoryDescriptorTree?.First() : DirectoryDescriptorTree?.First().DirectoryDescriptorInfos.FirstOrDefault(x => x.Id == destination.Id);
         UpdateBreadcrumbs();
         await InvokeAsync(_dataGrid.ReloadServerData).ConfigureAwait(false);
     }
@@ -828,20 +831,27 @@ public class FileManagement : FileManagementMudBlazorComponentBase
             return;
         }
 
-        var previewUrl = await GetPreviewUrlAsync(content).ConfigureAwait(false);
-
-        var parameters = new DialogParameters<PreviewFileDialog>
+        try
         {
-            { x => x.FileName, content.Name },
-            { x => x.PreviewUrl, previewUrl }
-        };
+            var previewUrl = await GetPreviewUrlAsync(content).ConfigureAwait(false);
 
-        await DialogService.ShowAsync<PreviewFileDialog>($"{L["Preview"]} - {content.Name}", parameters, new DialogOptions
+            var parameters = new DialogParameters<PreviewFileDialog>
+            {
+                { x => x.FileName, content.Name },
+                { x => x.PreviewUrl, previewUrl }
+            };
+
+            await DialogService.ShowAsync<PreviewFileDialog>($"{L["Preview"]} - {content.Name}", parameters, new DialogOptions
+            {
+                BackdropClick = false,
+                MaxWidth = MaxWidth.ExtraLarge,
+                FullWidth = true,
+            }).ConfigureAwait(false);
+        }
+        catch (Exception ex)
         {
-            BackdropClick = false,
-            MaxWidth = MaxWidth.ExtraLarge,
-            FullWidth = true,
-        }).ConfigureAwait(false);
+            await HandleErrorAsync(ex).ConfigureAwait(false);
+        }
     }
 
     /// <summary>
@@ -868,7 +878,16 @@ public class FileManagement : FileManagementMudBlazorComponentBase
     {
         // The full descriptor is fetched, rather than using the row, so the dialog shows current
         // sharing state.
-        var fileDescriptor = await FileDescriptorAppService.GetAsync(content.Id).ConfigureAwait(false);
+        FileDescriptorDto fileDescriptor;
+        try
+        {
+            fileDescriptor = await FileDescriptorAppService.GetAsync(content.Id).ConfigureAwait(false);
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex).ConfigureAwait(false);
+            return;
+        }
 
         var parameters = new DialogParameters<ShareFileDialog>
         {
@@ -916,14 +935,21 @@ public class FileManagement : FileManagementMudBlazorComponentBase
     /// </summary>
     protected virtual async Task DownloadFile(DirectoryContentDto content)
     {
-        var baseUrl = await ServerUrlProvider.GetBaseUrlAsync("FileManagement").ConfigureAwait(false);
-        var downloadToken = await FileDescriptorAppService.GetDownloadTokenAsync(content.Id).ConfigureAwait(false);
-        var culture = System.Globalization.CultureInfo.CurrentUICulture.Name ?? System.Globalization.CultureInfo.CurrentCulture.Name;
-        if (!culture.IsNullOrEmpty())
+        try
         {
-            culture = "&culture=" + culture;
+            var baseUrl = await ServerUrlProvider.GetBaseUrlAsync("FileManagement").ConfigureAwait(false);
+            var downloadToken = await FileDescriptorAppService.GetDownloadTokenAsync(content.Id).ConfigureAwait(false);
+            var culture = System.Globalization.CultureInfo.CurrentUICulture.Name ?? System.Globalization.CultureInfo.CurrentCulture.Name;
+            if (!culture.IsNullOrEmpty())
+            {
+                culture = "&culture=" + culture;
+            }
+            NavigationManager.NavigateTo(forceLoad: true, uri: $"{baseUrl}{DownloadEndpoint}/{content.Id}?token={downloadToken.Token}{culture}");
         }
-        NavigationManager.NavigateTo(forceLoad: true, uri: $"{baseUrl}{DownloadEndpoint}/{content.Id}?token={downloadToken.Token}{culture}");
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex).ConfigureAwait(false);
+        }
     }
 
     protected virtual bool CanPreview(DirectoryContentDto content)

@@ -52,7 +52,9 @@ public partial class MoveContentDialog
         _currentDirectoryId = directory?.Id;
         var query = (await DirectoryDescriptorAppService.GetContentAsync(new DirectoryContentRequestInput
         {
-            Id = directory?.Id
+            Id = directory?.Id,
+            // Every folder of the folder, not only those on the first page.
+            MaxResultCount = int.MaxValue
         }).ConfigureAwait(false)).Items.Where(x => x.IsDirectory);
         if (IsDirectory)
         {
@@ -97,7 +99,8 @@ public partial class MoveContentDialog
             _currentDirectoryId = null;
             var query = (await DirectoryDescriptorAppService.GetContentAsync(new DirectoryContentRequestInput
             {
-                Id = null
+                Id = null,
+                MaxResultCount = int.MaxValue
             }).ConfigureAwait(false)).Items.Where(x => x.IsDirectory);
             if (IsDirectory)
             {
@@ -115,7 +118,8 @@ public partial class MoveContentDialog
             _currentDirectoryId = directory.Id;
             var query = (await DirectoryDescriptorAppService.GetContentAsync(new DirectoryContentRequestInput
             {
-                Id = directory.Id
+                Id = directory.Id,
+                MaxResultCount = int.MaxValue
             }).ConfigureAwait(false)).Items.Where(x => x.IsDirectory);
             if (IsDirectory)
             {

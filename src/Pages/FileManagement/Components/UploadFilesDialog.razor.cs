@@ -26,8 +26,20 @@ public partial class UploadFilesDialog
 
     private IReadOnlyList<IBrowserFile>? _files;
 
+    private bool _uploaded;
+
+    /// <summary>
+    /// Files saved before a refusal are on the server, so the dialog then closes with Ok for the
+    /// page to refresh.
+    /// </summary>
     private void Cancel()
     {
+        if (_uploaded)
+        {
+            MudDialog.Close(DialogResult.Ok(true));
+            return;
+        }
+
         MudDialog.Cancel();
     }
 
@@ -46,6 +58,7 @@ public partial class UploadFilesDialog
                 }
 
                 await FileDescriptorAppService.UploadAsync(DirectoryId, file.Name, file.ContentType, content.ToArray());
+                _uploaded = true;
             }
 
             MudDialog.Close(DialogResult.Ok(true));
