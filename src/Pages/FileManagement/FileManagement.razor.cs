@@ -112,7 +112,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
             if (ctx.Item.IsDirectory || !ctx.Item.Shared)
             {
                 builder.OpenComponent<MudIcon>(0);
-                builder.AddComponentParameter(1, nameof(MudIcon.Icon), "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 7h-4v1.9h4c1.71 0 3.1 1.39 3.1 3.1 0 1.43-.98 2.63-2.31 2.98l1.46 1.46C20.88 15.61 22 13.95 22 12c0-2.76-2.24-5-5-5zm-1 4h-2.19l2 2H16zM2 4.27l3.11 3.11C3.29 8.12 2 9.91 2 12c0 2.76 2.24 5 5 5h4v-1.9H7c-1.71 0-3.1-1.39-3.1-3.1 0-1.59 1.21-2.9 2.76-3.07L8.73 11H8v2h2.73L13 15.27V17h1.73l4.01 4L20 19.74 3.27 3 2 4.27z\"/><path d=\"M0 24V0\" fill=\"none\"/>");
+                builder.AddComponentParameter(1, nameof(MudIcon.Icon), Icons.Material.Filled.LinkOff);
                 builder.AddComponentParameter(2, nameof(MudIcon.Size), Size.Small);
                 builder.AddComponentParameter(3, "Style", "opacity:0.2;");
                 builder.CloseComponent();
@@ -120,7 +120,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
             else
             {
                 builder.OpenComponent<MudIconButton>(0);
-                builder.AddComponentParameter(1, nameof(MudIconButton.Icon), "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3.9 12c0-1.71 1.39-3.1 3.1-3.1h4V7H7c-2.76 0-5 2.24-5 5s2.24 5 5 5h4v-1.9H7c-1.71 0-3.1-1.39-3.1-3.1zM8 13h8v-2H8v2zm9-6h-4v1.9h4c1.71 0 3.1 1.39 3.1 3.1s-1.39 3.1-3.1 3.1h-4V17h4c2.76 0 5-2.24 5-5s-2.24-5-5-5z\"/>");
+                builder.AddComponentParameter(1, nameof(MudIconButton.Icon), Icons.Material.Filled.Link);
                 builder.AddComponentParameter(2, nameof(MudIconButton.Size), Size.Small);
                 // The share token is captured from this row, so each button copies its own link.
                 builder.AddComponentParameter(3, nameof(MudIconButton.OnClick), EventCallback.Factory.Create<MouseEventArgs>(this, _ => CopyShareFileLinkAsync(ctx.Item.ShareToken)));
@@ -379,7 +379,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
     {
         // Reset breadcrumbs to start from the base path
         DirectoryBreadcrumbs = [
-            new BreadcrumbItem(L["AllFiles"], null, false, icon: "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 20v-6h4v6h5v-8h3L12 3 2 12h3v8z\"/>")
+            new BreadcrumbItem(L["AllFiles"], null, false, icon: Icons.Material.Filled.Home)
     ];
 
 
@@ -961,23 +961,23 @@ public class FileManagement : FileManagementMudBlazorComponentBase
     {
         if (content.IsDirectory)
         {
-            return $"<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>";
+            return Icons.Material.Filled.Folder;
         }
 
         var extension = Path.GetExtension(content.Name)?.ToLowerInvariant();
         return extension switch
         {
-            ".pdf" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M20 2H8c-1.1 0-2 .9-2 2v12c0 1.1.9 2 2 2h12c1.1 0 2-.9 2-2V4c0-1.1-.9-2-2-2zm-8.5 7.5c0 .83-.67 1.5-1.5 1.5H9v2H7.5V7H10c.83 0 1.5.67 1.5 1.5v1zm5 2c0 .83-.67 1.5-1.5 1.5h-2.5V7H15c.83 0 1.5.67 1.5 1.5v3zm4-3H19v1h1.5V11H19v2h-1.5V7h3v1.5zM9 9.5h1v-1H9v1zM4 6H2v14c0 1.1.9 2 2 2h14v-2H4V6zm10 5.5h1v-3h-1v3z\"/>",
-            ".doc" or ".docx" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zm2 16H8v-2h8v2zm0-4H8v-2h8v2zm-3-5V3.5L18.5 9H13z\"/>",
-            ".xls" or ".xlsx" => "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M10 10.02h5V21h-5zM17 21h3c1.1 0 2-.9 2-2v-9h-5v11zm3-18H5c-1.1 0-2 .9-2 2v3h19V5c0-1.1-.9-2-2-2zM3 19c0 1.1.9 2 2 2h3V10H3v9z\"/>",
-            ".ppt" or ".pptx" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 8v8l5-4-5-4zm9-5H5c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h14c1.1 0 2-.9 2-2V5c0-1.1-.9-2-2-2zm0 16H5V5h14v14z\"/>",
-            ".png" or ".jpg" or ".gif" or ".bmp" or ".svg" or ".jpeg" or ".webp" => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M21 19V5c0-1.1-.9-2-2-2H5c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h14c1.1 0 2-.9 2-2zM8.5 13.5l2.5 3.01L14.5 12l4.5 6H5l3.5-4.5z\"/>",
-            ".mp3" or ".wav" or ".ogg" or ".flac" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M14,2H6C4.9,2,4.01,2.9,4.01,4L4,20c0,1.1,0.89,2,1.99,2H18c1.1,0,2-0.9,2-2V8L14,2z M16,13h-3v3.75 c0,1.24-1.01,2.25-2.25,2.25S8.5,17.99,8.5,16.75c0-1.24,1.01-2.25,2.25-2.25c0.46,0,0.89,0.14,1.25,0.38V11h4V13z M13,9V3.5 L18.5,9H13z\"/></g>",
-            ".mp4" or ".mkv" or ".mov" or ".wmv" or ".avi" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M14,2H6.01c-1.1,0-2,0.89-2,2L4,20c0,1.1,0.9,2,2,2h12c1.1,0,2-0.9,2-2V8L14,2z M13,9V3.5L18.5,9H13z M14,14l2-1.06v4.12 L14,16v1c0,0.55-0.45,1-1,1H9c-0.55,0-1-0.45-1-1v-4c0-0.55,0.45-1,1-1h4c0.55,0,1,0.45,1,1V14z\"/></g>",
-            ".zip" or ".rar" or ".tar" or ".7z" or ".gz" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M20,6h-8l-2-2H4C2.9,4,2.01,4.9,2.01,6L2,18c0,1.1,0.9,2,2,2h16c1.1,0,2-0.9,2-2V8C22,6.9,21.1,6,20,6z M18,12h-2v2h2v2h-2 v2h-2v-2h2v-2h-2v-2h2v-2h-2V8h2v2h2V12z\"/></g>",
-            ".txt" or ".log" or ".md" => "<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M20.41,8.41l-4.83-4.83C15.21,3.21,14.7,3,14.17,3H5C3.9,3,3,3.9,3,5v14c0,1.1,0.9,2,2,2h14c1.1,0,2-0.9,2-2V9.83 C21,9.3,20.79,8.79,20.41,8.41z M7,7h7v2H7V7z M17,17H7v-2h10V17z M17,13H7v-2h10V13z\"/></g>",
-            ".css" or ".java" or ".html" or ".cs" or ".js" or ".ts" or ".py" => "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M9.4 16.6L4.8 12l4.6-4.6L8 6l-6 6 6 6 1.4-1.4zm5.2 0l4.6-4.6-4.6-4.6L16 6l6 6-6 6-1.4-1.4z\"/>",
-            _ => "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 2c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6H6zm7 7V3.5L18.5 9H13z\"/>"
+            ".pdf" => Icons.Material.Filled.PictureAsPdf,
+            ".doc" or ".docx" => Icons.Material.Filled.Description,
+            ".xls" or ".xlsx" => Icons.Material.Filled.TableChart,
+            ".ppt" or ".pptx" => Icons.Material.Filled.Slideshow,
+            ".png" or ".jpg" or ".gif" or ".bmp" or ".svg" or ".jpeg" or ".webp" => Icons.Material.Filled.Image,
+            ".mp3" or ".wav" or ".ogg" or ".flac" => Icons.Material.Filled.AudioFile,
+            ".mp4" or ".mkv" or ".mov" or ".wmv" or ".avi" => Icons.Material.Filled.VideoFile,
+            ".zip" or ".rar" or ".tar" or ".7z" or ".gz" => Icons.Material.Filled.FolderZip,
+            ".txt" or ".log" or ".md" => Icons.Material.Filled.TextSnippet,
+            ".css" or ".java" or ".html" or ".cs" or ".js" or ".ts" or ".py" => Icons.Material.Filled.Code,
+            _ => Icons.Material.Filled.InsertDriveFile
         };
     }
 
@@ -1172,7 +1172,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
             builder.OpenComponent<MudButton>(21);
             builder.AddComponentParameter(22, "Variant", Variant.Filled);
             builder.AddComponentParameter(23, "Color", Color.Primary);
-            builder.AddComponentParameter(24, "StartIcon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M5,20h14v-2H5V20z M5,10h4v6h6v-6h4l-7-7L5,10z\"/></g>");
+            builder.AddComponentParameter(24, "StartIcon", Icons.Material.Filled.Upload);
             builder.AddComponentParameter(25, "FullWidth", true);
             builder.AddComponentParameter(26, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenUploadFilesDialogAsync));
             builder.AddAttribute(27, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(28, L["UploadFiles"].Value)));
@@ -1183,7 +1183,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
         {
             builder.OpenComponent<MudButton>(29);
             builder.AddComponentParameter(30, "Color", Color.Primary);
-            builder.AddComponentParameter(31, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M20 6h-8l-2-2H4c-1.11 0-1.99.89-1.99 2L2 18c0 1.11.89 2 2 2h16c1.11 0 2-.89 2-2V8c0-1.11-.89-2-2-2zm-1 8h-3v3h-2v-3h-3v-2h3V9h2v3h3v2z\"/>");
+            builder.AddComponentParameter(31, "StartIcon", Icons.Material.Filled.CreateNewFolder);
             builder.AddComponentParameter(32, "FullWidth", true);
             builder.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenCreateDirectoryDialogAsync()));
             builder.AddAttribute(34, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(35, L["CreateFolder"].Value)));
@@ -1237,7 +1237,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
         {
             toolbarBuilder.OpenComponent<MudButton>(76);
             toolbarBuilder.AddComponentParameter(77, "Color", Color.Default);
-            toolbarBuilder.AddComponentParameter(78, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M4 12l1.41 1.41L11 7.83V20h2V7.83l5.58 5.59L20 12l-8-8-8 8z\"/>");
+            toolbarBuilder.AddComponentParameter(78, "StartIcon", Icons.Material.Filled.ArrowUpward);
             // Disabled at the root. GoUpFolderAsync relies on this because it reads the last
             // route.
             toolbarBuilder.AddComponentParameter(79, "Disabled", DirectoryRoutes != null && !DirectoryRoutes.Any());
@@ -1248,7 +1248,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
             toolbarBuilder.OpenComponent<MudTextField<string>>(84);
             toolbarBuilder.AddComponentParameter(85, "Label", L["Filter"].Value);
             toolbarBuilder.AddComponentParameter(86, "Adornment", Adornment.End);
-            toolbarBuilder.AddComponentParameter(87, "AdornmentIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+            toolbarBuilder.AddComponentParameter(87, "AdornmentIcon", Icons.Material.Filled.Search);
             toolbarBuilder.AddComponentParameter(88, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSearchDirectoryContentAsync));
             // With Immediate false, the filter value updates on blur or enter. The search only
             // runs when the adornment is clicked.
@@ -1338,7 +1338,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
                     storageBuilder.AddAttribute(140, "ChildContent", (RenderFragment)(headerBuilder =>
                     {
                         headerBuilder.OpenComponent<MudIcon>(141);
-                        headerBuilder.AddComponentParameter(142, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M2 20h20v-4H2v4zm2-3h2v2H4v-2zM2 4v4h20V4H2zm4 3H4V5h2v2zm-4 7h20v-4H2v4zm2-3h2v2H4v-2z\"/>");
+                        headerBuilder.AddComponentParameter(142, "Icon", Icons.Material.Filled.Storage);
                         headerBuilder.AddComponentParameter(143, "Size", Size.Small);
                         headerBuilder.AddComponentParameter(144, "Color", Color.Primary);
                         headerBuilder.CloseComponent();
@@ -1407,7 +1407,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
             {
                 builder.OpenComponent<MudTreeViewItem<DirectoryDescriptorTreeModel>>(172);
                 builder.AddComponentParameter(173, "Value", node);
-                builder.AddComponentParameter(174, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>");
+                builder.AddComponentParameter(174, "Icon", Icons.Material.Filled.Folder);
                 builder.AddComponentParameter(175, "IconColor", Color.Primary);
                 builder.AddComponentParameter(176, "CanExpand", node.HasChildren);
                 builder.AddComponentParameter(177, "BodyContent", GetTreeNodeBodyContent(node));
@@ -1429,7 +1429,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
                 builder.OpenComponent<MudTreeViewItem<DirectoryDescriptorTreeModel>>(182);
                 builder.AddComponentParameter(183, "Value", node);
                 builder.AddComponentParameter(184, "Text", node.Name);
-                builder.AddComponentParameter(185, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>");
+                builder.AddComponentParameter(185, "Icon", Icons.Material.Filled.Folder);
                 builder.AddComponentParameter(186, "IconColor", Color.Primary);
                 builder.AddComponentParameter(187, "CanExpand", node.HasChildren);
                 builder.AddComponentParameter(188, "Expanded", node.IsExpanded);
