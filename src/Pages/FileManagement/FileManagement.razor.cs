@@ -146,12 +146,12 @@ public class FileManagement : FileManagementMudBlazorComponentBase
                 builder.AddComponentParameter(5, nameof(DirectoryTreeNodeBody.OnNodeSelected), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, OnSelectedDirectoryNodeChangedAsync));
                 // Id.Value throws for a node without an Id. Only nodes with an Id are rendered
                 // with this body, as RenderTreeNodes shows.
-                builder.AddComponentParameter(6, nameof(DirectoryTreeNodeBody.OnCreateFolder), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, (x) => OpenCreateDirectoryDialogAsync(x.Id.Value)));
-                builder.AddComponentParameter(7, nameof(DirectoryTreeNodeBody.OnRename), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, by => OpenRenameDirectoryDialogAsync(by.Id.Value, by.Name, by.ConcurrencyStamp)));
+                builder.AddComponentParameter(6, nameof(DirectoryTreeNodeBody.OnCreateFolder), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, treeNode => OpenCreateDirectoryDialogAsync(treeNode.Id.Value)));
+                builder.AddComponentParameter(7, nameof(DirectoryTreeNodeBody.OnRename), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, treeNode => OpenRenameDirectoryDialogAsync(treeNode.Id.Value, treeNode.Name, treeNode.ConcurrencyStamp)));
                 // Moving from the tree sets reBuildRoute, so the current folder is reselected at
                 // its new place after the move.
-                builder.AddComponentParameter(8, nameof(DirectoryTreeNodeBody.OnMove), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, @do => OpenMoveContentDialogAsync(@do.Id.Value, @do.ConcurrencyStamp, isDirectory: true, reBuildRoute: true)));
-                builder.AddComponentParameter(9, nameof(DirectoryTreeNodeBody.OnDelete), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, id => DeleteDirectoryAsync(id.Id.Value, confirm: true)));
+                builder.AddComponentParameter(8, nameof(DirectoryTreeNodeBody.OnMove), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, treeNode => OpenMoveContentDialogAsync(treeNode.Id.Value, treeNode.ConcurrencyStamp, isDirectory: true, reBuildRoute: true)));
+                builder.AddComponentParameter(9, nameof(DirectoryTreeNodeBody.OnDelete), EventCallback.Factory.Create<DirectoryDescriptorTreeModel>(this, treeNode => DeleteDirectoryAsync(treeNode.Id.Value, confirm: true)));
                 builder.CloseComponent();
             };
         };
