@@ -244,13 +244,11 @@ public class FileManagement : FileManagementMudBlazorComponentBase
         DirectoryContents = await DirectoryDescriptorAppService.GetContentAsync(DirectoryContentRequestInput).ConfigureAwait(false);
 
         // TotalCount is a long and is narrowed to int for the grid.
-        var gridData = new GridData<DirectoryContentDto>()
+        return new GridData<DirectoryContentDto>()
         {
             Items = DirectoryContents.Items,
             TotalItems = (int)DirectoryContents.TotalCount
         };
-
-        return gridData;
     }
 
     /// <summary>
@@ -1216,7 +1214,7 @@ public class FileManagement : FileManagementMudBlazorComponentBase
     private void BuildContentPanel(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudBreadcrumbs>(60);
-        builder.AddComponentParameter(61, "Items", (IReadOnlyList<BreadcrumbItem>)DirectoryBreadcrumbs);
+        builder.AddComponentParameter(61, "Items", DirectoryBreadcrumbs);
         builder.AddComponentParameter(62, "Class", "pa-0");
         builder.AddAttribute(63, "ItemTemplate", (RenderFragment<BreadcrumbItem>)(item => linkBuilder =>
         {

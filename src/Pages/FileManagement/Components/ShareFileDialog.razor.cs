@@ -48,7 +48,7 @@ public class ShareFileDialog : ComponentBase
         {
             content.OpenComponent<MudCheckBox<bool>>(3);
             content.AddComponentParameter(4, "Color", Color.Primary);
-            content.AddComponentParameter(5, "UncheckedColor", (Color?)Color.Default);
+            content.AddComponentParameter(5, "UncheckedColor", Color.Default);
             content.AddComponentParameter(6, "Label", L["EnableFileShare"].Value);
             content.AddComponentParameter(7, "Value", _shared);
             // Without this callback the checkbox would be one-way. _shared would keep its starting
